@@ -80,6 +80,7 @@ public class GameController : MonoBehaviour
         // Reset because a paused previous scene may have left the timescale at 0.
         Time.timeScale = 1;
         combatMusic = GetComponent<AudioSource>();
+        stayMusic = GameObject.FindGameObjectWithTag("GameController").GetComponent<AudioSource>();
         gameController = this;
         stayState = true;
         playerPos = GameObject.FindGameObjectWithTag("Player").transform;

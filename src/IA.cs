@@ -260,16 +260,16 @@ public class IA : MonoBehaviour
             bulletPickup.GetComponent<Bullet>().grabed = false;
             bulletPickup.GetComponent<Bullet>().destroyBullet();
             bulletPickup = null;
+            bulletGrabed = false;
             enemyInCombat = false;
         }
         else
         {
             Transform enemyToShot = detectedEnemiesInRange[Random.Range(0, detectedEnemiesInRange.Length)].transform;
 
+            bulletPickup.velocity = CalculateVelocity(enemyToShot.position, weaponCannon.position, 2);
             bulletPickup.GetComponent<Bullet>().grabed = false;
             bulletPickup = null;
-            // On the empty-range branch bulletGrabed stays true, so this unit never catches
-            // another bullet.
             bulletGrabed = false;
             enemyInCombat = true;
         }

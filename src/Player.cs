@@ -208,9 +208,8 @@ public class Player : MonoBehaviour {
 	{
 
 		colliders = Physics.OverlapSphere (transform.position, range, capsuleMask);
-		// The bound Length-1 leaves out the last collider found. Every hit must have an IA
-		// component.
-		for (int i = 0; i < colliders.Length-1; i++) {
+		// Every hit must have an IA component.
+		for (int i = 0; i < colliders.Length; i++) {
 				if (colliders [i].GetComponent<IA> ().canMelee) {
 
 						for (int y = 0; y < formationMeleeScript.CategoryFormation0.Length; y++) {
@@ -225,11 +224,9 @@ public class Player : MonoBehaviour {
 											colliders [i].gameObject.layer = 0;
 											capsules++;
 											formationMeleeScript.CategoryComprobator0 [y] = true;
-											// Emptying the array makes the loop test fail, so at
-											// most one unit is recruited per scan; a later step on
-											// the same index still reads colliders[i].
+											// At most one unit is recruited per scan.
 											colliders = new Collider[0];
-									break;
+									return;
 								}
 						}
 				}
@@ -249,7 +246,7 @@ public class Player : MonoBehaviour {
 							capsules++;
 							formationShotDistanceScript.CategoryComprobator0 [y] = true;
 							colliders = new Collider[0];
-							break;
+							return;
 						}
 					}
 				}

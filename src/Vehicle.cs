@@ -86,9 +86,7 @@ public class Vehicle : MonoBehaviour {
 			if (turretTrans) {
 
 				turreDirectionShot.LookAt (objetiveToShot);
-				// The turret takes the yaw of moveDirectionShot, not of turreDirectionShot, which
-				// is the one aimed here.
-				float wantedRotation = moveDirectionShot.eulerAngles.y;
+				float wantedRotation = turreDirectionShot.eulerAngles.y;
 				turretTrans.rotation = Quaternion.Slerp (turretTrans.rotation, Quaternion.Euler (0,wantedRotation,0),Time.deltaTime *rotationTurretSpeed);
 			}
 
@@ -158,11 +156,12 @@ public class Vehicle : MonoBehaviour {
 	public void Damage ()
 	{
 		// When health runs out the vehicle is destroyed and removed from the live enemy formation
-		// count.
+		// count, and the round is checked as for a formation.
 		health--;
 		if (health <= 0) {
 			Destroy (gameObject);
 			GameController.gameController.enemyFormationsGenerated--;
+			GameController.gameController.ComprobateRound();
 		}
 	}
 
