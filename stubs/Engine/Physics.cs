@@ -21,9 +21,9 @@ namespace UnityEngine
         {
             if (!isKinematic)
             {
-                velocity = velocity + ((useGravity ? Physics.gravity : Vector3.zero) + force / mass) * dt;
-                velocity = velocity * MathF.Max(0, 1 - drag * dt);
-                transform.position = transform.position + velocity * dt;
+                var accel = (useGravity ? Physics.gravity : Vector3.zero) + force / mass;
+                transform.position = transform.position + (velocity + accel * (dt / 2)) * dt;
+                velocity = (velocity + accel * dt) * MathF.Max(0, 1 - drag * dt);
             }
             force = Vector3.zero;
         }
