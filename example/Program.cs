@@ -82,19 +82,11 @@ public static class Program
         Scenes.menu.ChangeLevel(1);
         Engine.Run(0.7f);
         Show("Play pressed again");
-        while (game.stayMenu.activeSelf && hero)
-        {
-            game.StartRound();
-            WalkTo(() => game.generationPosEnemies[0].position, 3);
-            Show("Start round pressed, then a walk to the enemies' gate, away from the allies, with no fighting back");
-            Engine.RunUntil(() =>
-            {
-                var enemy = hero ? NearestEnemy(false) : null;
-                Axes(enemy && Vector3.Distance(enemy.position, hero.transform.position) > 1.5f ? (enemy.position - hero.transform.position).normalized : Vector3.zero);
-                return game.stayMenu.activeSelf || game.lostGameMenu.activeSelf || game.endGameMenu.activeSelf;
-            }, 120);
-            Axes(Vector3.zero);
-        }
+        WalkTo(() => Scenes.raider.transform.position, 4);
+        Show("The hero walks up to the raider and stands there, not fighting back");
+        Engine.RunUntil(() => hero.health <= hero.maxHealth / 2, 60);
+        Show("Half the hero's health is gone");
+        Engine.RunUntil(() => game.lostGameMenu.activeSelf, 120);
         Show("The hero fell");
         Engine.Run(3.5f);
         Show("A moment later");
@@ -155,8 +147,8 @@ public static class Program
         Engine.Run(0.5f);
     }
 
-    static Transform NearestEnemy(bool vehicles = true) => Find<IA>().Where(u => u.tag == "Enemy" && !u.death).Select(u => u.transform)
-        .Concat(Find<Vehicle>().Where(v => vehicles).Select(v => v.transform))
+    static Transform NearestEnemy() => Find<IA>().Where(u => u.tag == "Enemy" && !u.death).Select(u => u.transform)
+        .Concat(Find<Vehicle>().Select(v => v.transform))
         .OrderBy(t => Vector3.Distance(t.position, hero.transform.position)).FirstOrDefault();
 
     static void Fight()
@@ -210,11 +202,16 @@ public static class Program
             var allies = units.Where(u => u.tag == "Allied").ToArray();
             var enemies = units.Where(u => u.tag == "Enemy").ToArray();
             var commanders = Find<IACommander>().Where(c => c.enemies > 0).ToArray();
-            Console.WriteLine($"  round {game.roundText.text}, credits {game.creditsText.text}, health {(hero ? game.playerHealth.value : 0)} / {game.playerHealth.maxValue}" + (hero ? "" : " (hero gone)"));
+            Console.WriteLine($"  round {game.roundText.text}, credits {game.creditsText.text}, health {(hero ? game.playerHealth.value : 0)} / {game.playerHealth.maxValue}" +
+                (hero ? $", hero at {hero.transform.position} facing {hero.transform.eulerAngles.y:0}°, camera over {Find<CameraFollow>()[0].transform.position}" : " (hero gone)") +
+                (hero && hero.hitParticles[0].isPlaying ? $", last hit sparks at {hero.hitParticles[0].transform.position}" : ""));
             Console.WriteLine($"  stay menu {OnOff(game.stayMenu)}, end-game menu {OnOff(game.endGameMenu)}, lost-game menu {OnOff(game.lostGameMenu)}; " +
                 $"music: menu {(music && music.isPlaying ? music.volume : 0):0.00}, combat {(game.combatMusic.isPlaying ? game.combatMusic.volume : 0):0.00}");
-            Console.WriteLine($"  allied units {allies.Length} (recruited {allies.Count(u => u.recuted)}) in {commanders.Count(c => !c.thisFormationIsEnemy)} formations; " +
-                $"enemy units {enemies.Length} in {commanders.Count(c => c.thisFormationIsEnemy)} formations, vehicles {Find<Vehicle>().Length}, enemy formations counted {game.enemyFormationsGenerated}");
+            var nearest = commanders.Where(c => c.thisFormationIsEnemy).Select(c => c.distance).DefaultIfEmpty().Min();
+            Console.WriteLine($"  allied units {allies.Length} (recruited {allies.Count(u => u.recuted)}, holding a caught shell {allies.Count(u => u.bulletGrabed)}) in {commanders.Count(c => !c.thisFormationIsEnemy)} formations, " +
+                $"allied spawn points unused this round {game.generationPosAlliedList.Count} of {game.generationPosAllied.Length}");
+            Console.WriteLine($"  enemy units {enemies.Length} in {commanders.Count(c => c.thisFormationIsEnemy)} formations" + (nearest > 0 ? $" (nearest {nearest:0.0} m from the hero)" : "") +
+                $", vehicles {Find<Vehicle>().Length}, enemy formations counted {game.enemyFormationsGenerated}");
             var raider = Scenes.raider;
             Console.WriteLine($"  raider {(raider ? raider.death ? "dying" : $"health {raider.health} at {raider.transform.position}" : "gone")}; shells in flight {Find<Bullet>().Length}");
             var traps = Find<Trap>();

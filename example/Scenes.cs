@@ -154,9 +154,9 @@ public static class Scenes
         game.reinforcements = new[] { new GameController.ReinforcementInfo { nameReinforcement = "Squad", cost = 30, prefab = Formation("Reinforcement", false, alliedShell) } };
         game.changeMusicSpeed = 0.05f;
 
-        foreach (var x in new[] { -6f, 6f })
+        foreach (var x in new[] { -8f, 8f })
         {
-            var go = Make("Barricade", null, new Vector3(x, 0.5f, 12), "Barricade", BarricadeLayer);
+            var go = Make("Barricade", null, new Vector3(x, 0.5f, 26), "Barricade", BarricadeLayer);
             go.AddComponent<BoxCollider>().size = new Vector3(3, 1, 0.5f);
             var barricade = go.AddComponent<Barricade>();
             barricade.health = 10;

@@ -94,6 +94,25 @@ public class BattleTests : GameTest
     }
 
     [Fact]
+    public void J7_OnlyAnEnemyFormationThatLosesItsLastUnitLeavesTheCountAndChecksTheRound()
+    {
+        Battle();
+        game.enemiesFormationsPrefab = new[] { game.enemiesFormationsPrefab[0] };
+        game.StartRound();
+        Engine.Run(2.1f);
+        var enemy = Find<IACommander>().Single(c => c.thisFormationIsEnemy);
+        var allied = Spawn(game.alliedPrefab[0], new Vector3(40, 0.5f, 40))[0].iaCommanderScript;
+        for (int i = 0; i < 3; i++) allied.LossEntity();
+        enemy.LossEntity();
+        enemy.LossEntity();
+        Assert.Equal(1, game.enemyFormationsGenerated);
+        Assert.False(game.stayMenu.activeSelf);
+        enemy.LossEntity();
+        Assert.Equal(0, game.enemyFormationsGenerated);
+        Assert.True(game.stayMenu.activeSelf);
+    }
+
+    [Fact]
     public void J7_EnemySpawnPointsAreUsedInTurnAndWrap()
     {
         Battle();
