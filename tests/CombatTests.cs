@@ -10,6 +10,14 @@ public class CombatTests : GameTest
     static Rigidbody EnemyShell => VehiclePrefab.GetComponent<Vehicle>().bullet;
     static float Yaw(Transform t) => t.eulerAngles.y;
 
+    static Enemy RaiderFacingTheHero()
+    {
+        Battle();
+        hero.transform.position = Scenes.raider.transform.position + new Vector3(-5, 0, 0);
+        Engine.Run(0.6f);
+        return Scenes.raider;
+    }
+
     [Fact]
     public void J10_TheHeroTurnsTowardTheAxesMovesUnderMaxVelocityAndSlowsToAStop()
     {
@@ -217,10 +225,7 @@ public class CombatTests : GameTest
     [Fact]
     public void J15_TheRaiderTargetsTheHeroInRangeTurnsShootsHitsAndDiesOnceInFire()
     {
-        Battle();
-        var raider = Scenes.raider;
-        hero.transform.position = raider.transform.position + new Vector3(-5, 0, 0);
-        Engine.Run(0.6f);
+        var raider = RaiderFacingTheHero();
         Assert.Same(hero.transform, raider.objetive);
         Engine.Run(3);
         Assert.InRange(Yaw(raider.transform), 265, 275);
@@ -244,10 +249,7 @@ public class CombatTests : GameTest
     [Fact]
     public void J15_FinalMeleeAttackHurtsAnIAOnLayer0TheHeroOnLayer11AndNothingElse()
     {
-        Battle();
-        var raider = Scenes.raider;
-        hero.transform.position = raider.transform.position + new Vector3(-5, 0, 0);
-        Engine.Run(0.2f);
+        var raider = RaiderFacingTheHero();
         var units = Spawn(game.alliedPrefab[0], new Vector3(40, 0.5f, 40));
         raider.objetive = units[0].transform;
         raider.FinalMeleeAttack();

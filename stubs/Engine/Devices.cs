@@ -112,7 +112,6 @@ namespace UnityEngine
             => events.Add(new ClipEvent { trigger = trigger, delay = delay, length = length, messages = messages });
 
         public void SetFloat(string name, float value) => floats[name] = value;
-        public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0;
 
         public void SetTrigger(string name)
         {

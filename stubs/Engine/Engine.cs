@@ -21,7 +21,6 @@ namespace UnityEngine
         static bool building;
         static long sequence;
         static float fixedAccumulator;
-        public static int frameCount;
 
         internal sealed class Timer
         {
@@ -71,7 +70,6 @@ namespace UnityEngine
             foreach (var o in doomed.ToList()) DestroyNow(o);
             doomed.Clear();
             Input.EndFrame();
-            frameCount++;
         }
 
         /// <summary>Runs seconds / 0.02 frames, fewer if the game quits.</summary>
@@ -100,7 +98,6 @@ namespace UnityEngine
             scenes.Clear();
             pendingScene = activeScene = -1;
             fixedAccumulator = 0;
-            frameCount = 0;
             Time.now = 0;
             Time.timeScale = 1;
             Physics.gravity = new Vector3(0, -9.81f, 0);

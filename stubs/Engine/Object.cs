@@ -43,7 +43,6 @@ namespace UnityEngine
         public Transform transform { get; }
         public GameObject gameObject => this;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
         internal GameObject(string name, bool register)
         {
@@ -141,7 +140,7 @@ namespace UnityEngine
         public static void print(object message) => Console.Error.WriteLine(message);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         Vector3 localPos;
         Quaternion localRot = Quaternion.identity;
@@ -149,9 +148,6 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
 
         public Transform parent { get => parentT; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         internal Transform Root() => parentT == null ? this : parentT.Root();
 
         public Vector3 localPosition { get => localPos; set => localPos = value; }
@@ -218,14 +214,9 @@ namespace UnityEngine
             var go = new GameObject(src.name, true) { tag = src.tag, layer = src.layer, active = src.active };
             map[src] = go;
             map[from] = go.transform;
-            go.transform.localPosition = from.localPosition;
-            go.transform.localRotation = from.localRotation;
-            if (parent != null) go.transform.SetParent(parent);
-            else
-            {
-                go.transform.position = from.position;
-                go.transform.rotation = from.rotation;
-            }
+            go.transform.SetParent(parent);
+            go.transform.localPosition = parent != null ? from.localPosition : from.position;
+            go.transform.localRotation = parent != null ? from.localRotation : from.rotation;
             foreach (var c in src.components.Where(c => !(c is Transform)))
             {
                 var made = (Component)Activator.CreateInstance(c.GetType(), true);

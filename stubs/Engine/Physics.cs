@@ -53,8 +53,6 @@ namespace UnityEngine
     public class Collision
     {
         public GameObject gameObject { get; internal set; }
-        public Collider collider { get; internal set; }
-        public Transform transform => gameObject.transform;
     }
 
     public struct RaycastHit
@@ -116,8 +114,8 @@ namespace UnityEngine
                     if ((!ra || ra.isKinematic) && (!rb || rb.isKinematic)) continue;
                     now.Add((a, b));
                     if (touching.Contains((a, b))) continue;
-                    Report(a, "OnCollisionEnter", new Collision { gameObject = b.Owner.gameObject, collider = b });
-                    Report(b, "OnCollisionEnter", new Collision { gameObject = a.Owner.gameObject, collider = a });
+                    Report(a, "OnCollisionEnter", new Collision { gameObject = b.Owner.gameObject });
+                    Report(b, "OnCollisionEnter", new Collision { gameObject = a.Owner.gameObject });
                 }
             touching = now;
         }
