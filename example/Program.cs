@@ -66,7 +66,7 @@ public static class Program
             Show("Walked to the allies to recruit them");
             game.StartRound();
             Engine.Run(0.5f);
-            Show($"Start round pressed");
+            Show("Start round pressed");
             Fight();
             Show(game.endGameMenu.activeSelf ? "Last round over" : "Round over");
             Engine.Run(3.5f);
