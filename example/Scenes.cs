@@ -30,10 +30,9 @@ public static class Scenes
     {
         get
         {
-            for (var d = new DirectoryInfo(Directory.GetCurrentDirectory()); d != null; d = d.Parent)
-                if (Directory.Exists(Path.Combine(d.FullName, "Assets/Scripts/Traduccion"))) return Path.Combine(d.FullName, "Assets/Scripts/Traduccion");
-            for (var d = new DirectoryInfo(AppContext.BaseDirectory); d != null; d = d.Parent)
-                if (Directory.Exists(Path.Combine(d.FullName, "Assets/Scripts/Traduccion"))) return Path.Combine(d.FullName, "Assets/Scripts/Traduccion");
+            foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                    if (Directory.Exists(Path.Combine(d.FullName, "Assets/Scripts/Traduccion"))) return Path.Combine(d.FullName, "Assets/Scripts/Traduccion");
             throw new DirectoryNotFoundException("Assets/Scripts/Traduccion");
         }
     }

@@ -49,7 +49,6 @@ namespace UnityEngine
         {
             if (pendingScene >= 0) Load();
             Time.now += Time.deltaTime;
-            foreach (var go in objects.ToList()) Wake(go.transform, false);
             foreach (var c in Live())
                 if (!c.started && c.enabled)
                 {
@@ -117,9 +116,9 @@ namespace UnityEngine
                 if (c.started && c.enabled && !c.destroyed) Send(c, message);
         }
 
-        internal static void Wake(Transform root, bool unlessBuilding = true)
+        internal static void Wake(Transform root)
         {
-            if (building && unlessBuilding) return;
+            if (building) return;
             var go = root.gameObject;
             if (!go.InScene || !go.activeInHierarchy) return;
             foreach (var c in go.components.ToList())
@@ -128,7 +127,7 @@ namespace UnityEngine
                     c.awoken = true;
                     Send(c, "Awake");
                 }
-            foreach (var child in root.children.ToList()) Wake(child, unlessBuilding);
+            foreach (var child in root.children.ToList()) Wake(child);
         }
 
         internal static object Send(Component target, string message, params object[] args)
