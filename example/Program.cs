@@ -21,7 +21,9 @@ public static class Program
         if (Scenes.menu.languajeSelectionScreen.activeSelf)
         {
             Show("First launch: main menu");
+            // A language button's click: set the language, hide the screen, start the presentation.
             Scenes.lenguaje.Español();
+            Scenes.menu.languajeSelectionScreen.SetActive(false);
             Scenes.menu.StartPresentation();
             Engine.Run(0.1f);
             Show("Spanish picked on the language screen");

@@ -45,9 +45,9 @@ public class Bullet : MonoBehaviour
         // Collider becomes solid 0.5 s after spawn.
         Invoke("ActivateCol", 0.5f);
 
-        randomX = Random.Range(-1, 1);
-        randomY = Random.Range(-1, 1);
-        randomZ = Random.Range(-1, 1);
+        randomX = Random.Range(-1f, 1f);
+        randomY = Random.Range(-1f, 1f);
+        randomZ = Random.Range(-1f, 1f);
 
         if (randomModel)
         {

@@ -156,9 +156,11 @@ public class Vehicle : MonoBehaviour {
 	public void Damage ()
 	{
 		// When health runs out the vehicle is destroyed and removed from the live enemy formation
-		// count, and the round is checked as for a formation.
+		// count, and the round is checked as for a formation. death keeps a second hit in the same
+		// frame from counting it again.
 		health--;
-		if (health <= 0) {
+		if (health <= 0 && !death) {
+			death = true;
 			Destroy (gameObject);
 			GameController.gameController.enemyFormationsGenerated--;
 			GameController.gameController.ComprobateRound();

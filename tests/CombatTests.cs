@@ -282,10 +282,11 @@ public class CombatTests : GameTest
     public void J17_AShellSpinsTurnsSolidAndOnLandingStopsLightsUpAndTurnsOnItsDamageRange()
     {
         Battle();
-        var shell = Object.Instantiate(EnemyShell, new Vector3(20, 3, 20), Quaternion.identity);
-        var bullet = shell.GetComponent<Bullet>();
+        var shells = Enumerable.Range(0, 8).Select(i => Object.Instantiate(EnemyShell, new Vector3(20 + 3 * i, 3, 20), Quaternion.identity).GetComponent<Bullet>()).ToArray();
+        var bullet = shells[0];
+        var shell = bullet.gameObject;
         Engine.Run(0.3f);
-        Assert.NotEqual(Quaternion.identity.eulerAngles, bullet.rotator.eulerAngles);
+        Assert.All(shells, b => Assert.NotEqual(Quaternion.identity.eulerAngles, b.rotator.eulerAngles));
         Assert.True(shell.GetComponent<SphereCollider>().isTrigger);
         Assert.False(bullet.damageRange.enabled);
         Assert.False(bullet.lightEffect.gameObject.activeSelf);

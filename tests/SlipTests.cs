@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// <summary>The five mended slips: each test fails on the first commit's line.</summary>
+/// <summary>The mended slips: each test fails on the first commit's line.</summary>
 public class SlipTests : GameTest
 {
     static GameObject VehiclePrefab => game.enemiesFormationsPrefab[1];
@@ -71,6 +71,20 @@ public class SlipTests : GameTest
         Assert.True(game.stayMenu.activeSelf);
         Engine.Frame();
         Assert.False(vehicle);
+    }
+
+    [Fact]
+    public void VehicleDamage_TwoHitsInTheFrameItDiesCountItOnceAndTheRoundGoesOn()
+    {
+        Battle();
+        game.StartRound();
+        var vehicle = Object.Instantiate(VehiclePrefab, new Vector3(0, 1, 30), Quaternion.identity).GetComponent<Vehicle>();
+        game.enemyFormationsGenerated = 2;
+        vehicle.health = 1;
+        vehicle.Damage();
+        vehicle.Damage();
+        Assert.Equal(1, game.enemyFormationsGenerated);
+        Assert.False(game.stayMenu.activeSelf);
     }
 
     [Fact]
