@@ -194,9 +194,8 @@ public class Enemy : MonoBehaviour
     {
         if (objetive != null && enemyInCombat)
         {
-            shotSound.clip = meleeClips[Random.Range(0, meleeClips.Length)];
             shotSound.pitch = Random.Range(0.8f, 1.2f);
-            shotSound.Play();
+            shotSound.PlayOneShot(meleeClips[Random.Range(0, meleeClips.Length)]);
             // The target's layer decides which damage script to call: layer 0 uses IA and layer 11
             // uses Player. Any other layer makes a sound but does no damage.
             if (objetive.gameObject.layer == 0)
@@ -246,13 +245,13 @@ public class Enemy : MonoBehaviour
     public void Damage()
     {
         health--;
-        anim.SetTrigger("Damage");
+        if (anim != null) anim.SetTrigger("Damage");
         // The death flag makes sure death triggers only once, even as health keeps dropping below
         // zero.
         if (health <= 0 && !death)
         {
             death = true;
-            anim.SetTrigger("Death1");
+            if (anim != null) anim.SetTrigger("Death1");
             // The 2-second delay gives the death animation time to play.
             Destroy(gameObject, 2f);
         }

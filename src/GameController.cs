@@ -18,6 +18,7 @@ public class GameController : MonoBehaviour
     public int[] maxGenerationAllied;
     private int roundNumber;
     public int enemyFormationsGenerated;
+    private int enemyFormationsSpawned;
     public Transform[] generationPosEnemies;
     private int numberPos;
     public GameObject[] enemiesFormationsPrefab;
@@ -156,10 +157,12 @@ public class GameController : MonoBehaviour
     IEnumerator GeneratingEnemyFormation()
     {
         yield return new WaitForSeconds(generationSpeed);
-        // A round ends once its quota of formations has spawned. The counter is not reset here,
-        // since killed formations lower it and ComprobateRound waits for it to reach zero.
-        if (enemyFormationsGenerated >= maxGenerationEnemies[roundNumber])
+        // A round's spawning ends once its quota of formations has spawned. The quota is counted
+        // apart from enemyFormationsGenerated, which killed formations lower and ComprobateRound
+        // waits to see at zero.
+        if (enemyFormationsSpawned >= maxGenerationEnemies[roundNumber])
         {
+            enemyFormationsSpawned = 0;
             roundNumber++;
             // Past the last round, indexing maxGenerationEnemies with roundNumber would go out of
             // range, so endGameState must stop further rounds.
@@ -167,6 +170,8 @@ public class GameController : MonoBehaviour
             {
                 endGameState = true;
             }
+            // Formations killed before the quota was met could not end the round.
+            ComprobateRound();
         }
         else
         {
@@ -177,6 +182,7 @@ public class GameController : MonoBehaviour
     void GenerateEnemyFormation()
     {
         enemyFormationsGenerated++;
+        enemyFormationsSpawned++;
         // Spawn points are used in turn and wrap back to the first.
         if (numberPos == generationPosEnemies.Length)
         {
@@ -211,8 +217,8 @@ public class GameController : MonoBehaviour
     public void ComprobateRound()
     {
         
-        // Reaching zero means every enemy formation is gone.
-        if (enemyFormationsGenerated <= 0)
+        // Reaching zero once the round's quota has spawned means every enemy formation is gone.
+        if (enemyFormationsGenerated <= 0 && enemyFormationsSpawned == 0)
         {
             RoundFinish();
         }

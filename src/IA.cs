@@ -480,8 +480,7 @@ public class IA : MonoBehaviour
     {
         if (objetive != null && enemyInCombat)
         {
-            shotSound.clip = meleeClips[Random.Range(0, meleeClips.Length)];
-            shotSound.Play();
+            shotSound.PlayOneShot(meleeClips[Random.Range(0, meleeClips.Length)]);
 
             if (objetive.GetComponent<IA>())
             {
@@ -581,8 +580,7 @@ public class IA : MonoBehaviour
     public void Damage()
     {
         health--;
-        // Assumes anim is assigned, unlike the null-checked animation calls elsewhere.
-        anim.SetTrigger("Damage");
+        if (anim != null) anim.SetTrigger("Damage");
 
         // The !death guard makes slot release, commander count and score happen once, even if
         // damage arrives after death during the 2 s destroy delay.
@@ -605,14 +603,14 @@ public class IA : MonoBehaviour
                 GameController.gameController.IncreaseScore(creditValue);
             }
 
-            anim.SetTrigger("Death1");
+            if (anim != null) anim.SetTrigger("Death1");
             Destroy(gameObject, 2);
         }
     }
     public void PlayerGiveDamage()
     {
         health = health - 2;
-        anim.SetTrigger("Damage");
+        if (anim != null) anim.SetTrigger("Damage");
 
         if (health <= 0 && !death)
         {
@@ -633,7 +631,7 @@ public class IA : MonoBehaviour
                 GameController.gameController.IncreaseScore(creditValue);
             }
 
-            anim.SetTrigger("Death1");
+            if (anim != null) anim.SetTrigger("Death1");
             Destroy(gameObject, 2);
         }
     }
@@ -643,7 +641,7 @@ public class IA : MonoBehaviour
     {
         Vector3 forceDirectionVar = forceDirection.forward;
 
-        anim.SetTrigger("StunnedAir");
+        if (anim != null) anim.SetTrigger("StunnedAir");
 
         rb.AddForce(forceDirection.forward * (350f));
         rb.AddForce(forceDirection.up * (300f));
@@ -653,7 +651,7 @@ public class IA : MonoBehaviour
 
         stunned = true;
         health = health - 2;
-        anim.SetTrigger("Damage");
+        if (anim != null) anim.SetTrigger("Damage");
 
         if (health <= 0 && !death)
         {
@@ -674,7 +672,7 @@ public class IA : MonoBehaviour
                 GameController.gameController.IncreaseScore(creditValue);
             }
 
-            anim.SetTrigger("Death1");
+            if (anim != null) anim.SetTrigger("Death1");
             Destroy(gameObject, 2);
         }
     }
@@ -686,7 +684,7 @@ public class IA : MonoBehaviour
         if (inGround)
         {
             StartCoroutine("ReturnStunt");
-            anim.SetTrigger("RecoveryAir");
+            if (anim != null) anim.SetTrigger("RecoveryAir");
         }
         else
         {

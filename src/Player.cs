@@ -119,9 +119,10 @@ public class Player : MonoBehaviour {
 
 
 
-		// The && binds tighter than ||, so Fire1 alone moves the hero toward the pointer even when
-		// raycastControls is off; touches only count when it is on.
-		if (Input.GetButton("Fire1")||Input.touchCount >0&&raycastControls) {
+		// Without pcControl, Fire1 alone moves the hero toward the pointer even when raycastControls
+		// is off; touches only count when it is on. With pcControl the axes move him and Fire1 only
+		// attacks.
+		if (!pcControl && (Input.GetButton("Fire1")||Input.touchCount >0&&raycastControls)) {
 			ray = UnityEngine.Camera.main.ScreenPointToRay (Input.mousePosition);
 
 
@@ -175,7 +176,7 @@ public class Player : MonoBehaviour {
 					rb.AddForce (new Vector3(horizontal*100,0,vertical * 100));
 				}
 			}
-		}else if(pcControl && horizontal != 0||vertical != 0) {
+		}else if(pcControl && (horizontal != 0||vertical != 0)) {
 			if (rb.velocity.magnitude >= maxVelocity) {
 				rb.velocity = rb.velocity * .9f;
 			} else {

@@ -60,8 +60,10 @@ public class BattleTests : GameTest
         Assert.True(Indicators(false));
         Engine.Run(2.1f);
         Assert.Equal(1, game.enemyFormationsGenerated);
+        KillEveryEnemy();
+        Assert.False(game.stayMenu.activeSelf);
         Engine.Run(4);
-        Assert.Equal(2, game.enemyFormationsGenerated);
+        Assert.Equal(1, game.enemyFormationsGenerated);
         Assert.Equal(0.5f, game.combatMusic.volume, 3);
         Assert.False(StayMusic.isPlaying);
 
@@ -98,8 +100,9 @@ public class BattleTests : GameTest
     {
         Battle();
         game.enemiesFormationsPrefab = new[] { game.enemiesFormationsPrefab[0] };
+        game.maxGenerationEnemies = new[] { 1, 1 };
         game.StartRound();
-        Engine.Run(2.1f);
+        Engine.Run(4.1f);
         var enemy = Find<IACommander>().Single(c => c.thisFormationIsEnemy);
         var allied = Spawn(game.alliedPrefab[0], new Vector3(40, 0.5f, 40))[0].iaCommanderScript;
         for (int i = 0; i < 3; i++) allied.LossEntity();

@@ -35,6 +35,11 @@ public class CombatTests : GameTest
         CnInputManager.SetAxis("Horizontal", 0);
         Engine.Run(0.3f);
         Assert.True(hero.rb.velocity.magnitude < 0.01f);
+        Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(6, 0, 0));
+        Input.SetButton("Fire1", true);
+        CnInputManager.SetAxis("Vertical", 1);
+        Engine.Run(0.5f);
+        Assert.True(hero.rb.velocity.z > 1);
     }
 
     [Fact]
@@ -48,6 +53,9 @@ public class CombatTests : GameTest
         Engine.Run(0.5f);
         Assert.True(hero.transform.position.x > 0.5f);
         Input.touches = new Touch[0];
+        Engine.Run(0.3f);
+        Assert.True(hero.rb.velocity.magnitude < 0.01f);
+        CnInputManager.SetAxis("Vertical", 1);
         Engine.Run(0.3f);
         Assert.True(hero.rb.velocity.magnitude < 0.01f);
     }
@@ -174,6 +182,7 @@ public class CombatTests : GameTest
         ally.transform.position = new Vector3(0, 0.5f, 2);
         Engine.Run(0.4f);
         Assert.True(hero.formationMeleeScript.CategoryComprobator0[0]);
+        ally.anim = null;
         Kill(ally);
         Assert.False(hero.formationMeleeScript.CategoryComprobator0[0]);
         Assert.Equal(110, game.credits);

@@ -79,6 +79,7 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public float volume { get => vol; set => vol = Math.Clamp(value, 0f, 1f); }
         public void Play() => isPlaying = true;
+        public void PlayOneShot(AudioClip oneShot) => isPlaying = true;
         public void Stop() => isPlaying = false;
     }
 
