@@ -145,7 +145,6 @@ public class Enemy : MonoBehaviour
         // Reads objetive without a null check, so it relies on Update checking first.
         aimDist = Vector3.Distance(transform.position, objetive.position);
         Rigidbody bulletTemp = Instantiate(bullet, weaponCannon.position, weaponCannon.rotation);
-        Bullet b1 = bulletTemp.gameObject.GetComponent<Bullet>();
         // The flight time is fixed at 2 seconds, so near and far targets are reached in the same
         // time with different arcs.
         Vector3 velocity = CalculateVelocity(objetive.position, weaponCannon.position, 2);

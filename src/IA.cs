@@ -296,7 +296,6 @@ public class IA : MonoBehaviour
 
         Rigidbody bulletInstance;
         bulletInstance = Instantiate(bullet, weaponCannon.position, weaponCannon.rotation);
-        Bullet bulletVar = bulletInstance.gameObject.GetComponent<Bullet>();
 
         if (objetiveToShot.GetComponent<IA>())
         {
@@ -639,8 +638,6 @@ public class IA : MonoBehaviour
     bool stunned; 
     public void PlayerGiveHeavyDamage(Transform forceDirection)
     {
-        Vector3 forceDirectionVar = forceDirection.forward;
-
         if (anim != null) anim.SetTrigger("StunnedAir");
 
         rb.AddForce(forceDirection.forward * (350f));

@@ -202,7 +202,6 @@ public class Vehicle : MonoBehaviour {
 
 		shotSound.Play ();
 		Rigidbody proyectile = Instantiate (bullet, weaponCannon.position, weaponCannon.rotation);
-		Bullet procri = proyectile.gameObject.GetComponent<Bullet> ();
 
 		#region finalPos
 		if (objetiveToShot.GetComponent<IA> ()) {
