@@ -147,8 +147,7 @@ public class Enemy : MonoBehaviour
         Rigidbody bulletTemp = Instantiate(bullet, weaponCannon.position, weaponCannon.rotation);
         // The flight time is fixed at 2 seconds, so near and far targets are reached in the same
         // time with different arcs.
-        Vector3 velocity = CalculateVelocity(objetive.position, weaponCannon.position, 2);
-        bulletTemp.velocity = velocity;
+        bulletTemp.velocity = CalculateVelocity(objetive.position, weaponCannon.position, 2);
         cadency = Random.Range(cadencyMin, cadencyMax);
     }
 

@@ -107,9 +107,7 @@ public class GameController : MonoBehaviour
         StartCoroutine("ChangeMusic");
         combatMusic.Play();
         // roundNumber starts at 0, so one is added for display.
-        int showedRoundNumber = roundNumber;
-        showedRoundNumber++;
-        roundText.text = string.Empty + showedRoundNumber + " / " + maxGenerationEnemies.Length;
+        roundText.text = string.Empty + (roundNumber + 1) + " / " + maxGenerationEnemies.Length;
         DissableAllDragIndicator();
     }
 

@@ -294,8 +294,7 @@ public class IA : MonoBehaviour
 
         shotSound.Play();
 
-        Rigidbody bulletInstance;
-        bulletInstance = Instantiate(bullet, weaponCannon.position, weaponCannon.rotation);
+        Rigidbody bulletInstance = Instantiate(bullet, weaponCannon.position, weaponCannon.rotation);
 
         if (objetiveToShot.GetComponent<IA>())
         {
@@ -433,8 +432,7 @@ public class IA : MonoBehaviour
 
             if (detectedEnemiesInRange.Length > 0)
             {
-                Transform enemyToShot = detectedEnemiesInRange[Random.Range(0, detectedEnemiesInRange.Length)].transform;
-                objetiveToShot = enemyToShot;
+                objetiveToShot = detectedEnemiesInRange[Random.Range(0, detectedEnemiesInRange.Length)].transform;
             }
         }
 
@@ -447,8 +445,7 @@ public class IA : MonoBehaviour
             //If enemies in range, go to them
             maxDistance = maxDistanceSaved;
 
-            Transform enemyToAssault = detectedEnemiesInRange[Random.Range(0, detectedEnemiesInRange.Length)].transform;
-            objetive = enemyToAssault;
+            objetive = detectedEnemiesInRange[Random.Range(0, detectedEnemiesInRange.Length)].transform;
             enemyInCombat = true;
         }
         else
@@ -464,10 +461,9 @@ public class IA : MonoBehaviour
     {
         if (anim != null)
         {
-            int meleeLenghtAN;
-            meleeLenghtAN = Random.Range(0, maxMeleeAnimations);
+            int randomAttack = Random.Range(0, maxMeleeAnimations);
 
-            anim.SetTrigger("Attack" + meleeLenghtAN);
+            anim.SetTrigger("Attack" + randomAttack);
         }
     }
 
