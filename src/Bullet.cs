@@ -55,8 +55,8 @@ public class Bullet : MonoBehaviour
             // as meshs.
             int random = Random.Range(0, meshs.Length);
 
-            rotator.transform.GetComponent<MeshFilter>().mesh = meshs[random];
-            rotator.transform.GetComponent<Renderer>().material = materials[random];
+            rotator.GetComponent<MeshFilter>().mesh = meshs[random];
+            rotator.GetComponent<Renderer>().material = materials[random];
         }
 
         if (lightEffect)

@@ -96,7 +96,7 @@ public class GameController : MonoBehaviour
         {
             generationPosAlliedList.Add(generationPosAllied[i]);
         }
-        roundText.text = string.Empty + 0+ " / " + maxGenerationEnemies.Length;
+        roundText.text = "0 / " + maxGenerationEnemies.Length;
     }
 
     public void StartRound()
@@ -357,7 +357,7 @@ public class GameController : MonoBehaviour
         }
         for (int i = 0; i < dragIndicator.Length; i++)
         {
-           dragIndicator[i].gameObject.SetActive(false);
+           dragIndicator[i].SetActive(false);
         }
     }
     public void ActivateAllDragIndicator()
@@ -373,7 +373,7 @@ public class GameController : MonoBehaviour
         }
         for (int i = 0; i < dragIndicator.Length; i++)
         {
-            dragIndicator[i].gameObject.SetActive(true);
+            dragIndicator[i].SetActive(true);
         }
     }
 

@@ -419,7 +419,7 @@ public class IA : MonoBehaviour
 
         finalCalculation.y = Vy;
 
-        return (finalCalculation);
+        return finalCalculation;
     }
 
     void DetectEnemies()
@@ -636,8 +636,8 @@ public class IA : MonoBehaviour
     {
         if (anim != null) anim.SetTrigger("StunnedAir");
 
-        rb.AddForce(forceDirection.forward * (350f));
-        rb.AddForce(forceDirection.up * (300f));
+        rb.AddForce(forceDirection.forward * 350f);
+        rb.AddForce(forceDirection.up * 300f);
         // Polls every 0.1 s until the ground ray hits. Stun then lasts another 1.5 s after
         // landing.
         StartCoroutine("ComprobateAirStuntFinish");

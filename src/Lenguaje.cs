@@ -38,7 +38,7 @@ public class Lenguaje : MonoBehaviour {
 	void EscribirTextos()
 	{ 
 		// Fills the array from the children, replacing what was set in the Inspector.
-		Textos = GetComponentsInChildren<Text>(); ;
+		Textos = GetComponentsInChildren<Text>();
         string path = "Assets/Scripts/Traduccion/PruebaIdioma.txt";
         // Opens the file in append mode, so repeated runs stack more copies of the lines.
         StreamWriter writer = new StreamWriter(path, true);
@@ -101,7 +101,7 @@ public class Lenguaje : MonoBehaviour {
             // Split on '\n' only, so files with CRLF line endings leave a trailing '\r' on each
             // line.
             string[] wordArr = ArchivosLenguajes[0].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		// All flags are cleared except the chosen one so only one language is on at load time.
@@ -124,7 +124,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[1].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = true;				
@@ -145,7 +145,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[2].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				
@@ -166,7 +166,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[3].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				
@@ -187,7 +187,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[4].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				
@@ -208,7 +208,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[5].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				
@@ -229,7 +229,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[6].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				
@@ -250,7 +250,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[7].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				
@@ -271,7 +271,7 @@ public class Lenguaje : MonoBehaviour {
 		for (int x = 0; x < Textos.Length; x++)
 		{
             string[] wordArr = ArchivosLenguajes[8].text.Split('\n');
-            Textos[x].text = string.Empty +wordArr[x] ;
+            Textos[x].text = wordArr[x];
 		}
 
 		GuardadoScript.progreso.español = false;				

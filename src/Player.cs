@@ -123,7 +123,7 @@ public class Player : MonoBehaviour {
 		// is off; touches only count when it is on. With pcControl the axes move him and Fire1 only
 		// attacks.
 		if (!pcControl && (Input.GetButton("Fire1")||Input.touchCount >0&&raycastControls)) {
-			ray = UnityEngine.Camera.main.ScreenPointToRay (Input.mousePosition);
+			ray = Camera.main.ScreenPointToRay (Input.mousePosition);
 
 
 				if (Physics.Raycast (ray, out impact, 500, mask)) {
