@@ -41,7 +41,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool active = true, asset, kept;
         public Transform transform { get; }
-        public GameObject gameObject => this;
 
         public GameObject(string name) : this(name, true) { }
         internal GameObject(string name, bool register)
